@@ -564,7 +564,7 @@ public partial class BackOfficeforNetNet : LORVETRO.BasePage
                 querysubstring = null;
                 if (sQueryString[i] != string.Empty && sQueryString[i].Contains("="))
                 {
-                    querysubstring = sQueryString[i].Split(new char[] { '=' });
+                    querysubstring = sQueryString[i].Split(new char[] { '=' }, 2);
                     queryCollection.Add(querysubstring[0], HttpUtility.UrlEncode(querysubstring[1], System.Text.Encoding.Default));
                 }
             }
