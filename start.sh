@@ -36,7 +36,7 @@ sed -e "s|@RUN@|$RUN|g" -e "s|@ROOT@|$ROOT/src|g" -e "s|@PORT@|$PORT|g" -e "s|@F
 nginx -p "$RUN" -c "$RUN/nginx.conf"
 
 for i in $(seq 1 60); do
-    if curl -s -o /dev/null "http://127.0.0.1:$PORT/ApplicationError.aspx"; then
+    if curl -sf -o /dev/null "http://127.0.0.1:$PORT/ApplicationError.aspx"; then
         echo "Serving http://127.0.0.1:$PORT/BackOfficeForNetNet.aspx"
         exit 0
     fi
