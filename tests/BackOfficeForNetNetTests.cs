@@ -10,6 +10,7 @@ using System.Reflection;
 using System.Runtime.Serialization;
 using System.Text;
 using System.Text.RegularExpressions;
+using System.Threading.Tasks;
 using System.Web;
 using LORVETRO.GenericBL;
 using MySqlConnector;
@@ -192,11 +193,11 @@ public class BackOfficeForNetNetTests
     }
 
     [Fact]
-    public void AesLinkWithoutKeyOpensTheErrorPage()
+    public async Task AesLinkWithoutKeyOpensTheErrorPage()
     {
         InsertLink(107, 6, 2, "QueryString", BackOffice);
 
-        HttpResponseMessage response = Browser().GetAsync("BackOfficeForNetNet.aspx?Link=107" + SignIn).Result;
+        HttpResponseMessage response = await Browser().GetAsync("BackOfficeForNetNet.aspx?Link=107" + SignIn);
 
         Assert.Equal(HttpStatusCode.OK, response.StatusCode);
         Assert.Equal("/ApplicationError.aspx", response.RequestMessage.RequestUri.AbsolutePath);
