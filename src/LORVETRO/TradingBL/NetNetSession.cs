@@ -4,9 +4,9 @@ namespace LORVETRO.TradingBL
 {
     public static class NetNetSession
     {
-        public const int SESSION_VALID = 0;
-        public const int NO_USER_IN_SESSION = 1;
-        public const int NO_OC_TOKEN = 2;
+        private const int SESSION_VALID = 0;
+        private const int NO_USER_IN_SESSION = 1;
+        private const int NO_OC_TOKEN = 2;
 
         // Whether the user's session is still valid, and a code for why not.
         public static Tuple<bool, int> ValidateSession(User user, bool checkOCToken)
