@@ -28,7 +28,6 @@ dotnet build "$ROOT/src/BackOffice.csproj" -nologo -v quiet
 pkill -f "fastcgi-mono-server4.exe.*tcp:127.0.0.1:$FASTCGI_PORT" || true
 sleep 1
 
-export MONO_IOMAP=all
 setsid nohup fastcgi-mono-server4 /applications=/:"$ROOT/src" /socket=tcp:127.0.0.1:$FASTCGI_PORT \
     >"$RUN/fastcgi.log" 2>&1 < /dev/null &
 sed -e "s|@RUN@|$RUN|g" -e "s|@ROOT@|$ROOT/src|g" -e "s|@PORT@|$PORT|g" -e "s|@FASTCGI_PORT@|$FASTCGI_PORT|g" \
