@@ -248,6 +248,12 @@ public partial class BackOfficeforNetNet : LORVETRO.BasePage
                             encryptionKey = LORVETRO.GenericBL.GenericMethods.AESEncodeDecode(encryptionKey, 'D', "YOUR_SSO_PRIMARY_KEY");
                         }
                     }
+                    else
+                    {
+                        LogWriter.WriteLog("BackOfficeForNetNet.aspx", "Page_Load ", "SSO configuration is not found for SSO Link " + nLink + " ");
+                        Response.Redirect("ApplicationError.aspx", false);
+                        return;
+                    }
 
                     hidUserId.ID = _strBackOfficeConstants;
                     hidSessionId.ID = _strBackOfficeSessionConstants;

@@ -192,12 +192,14 @@ public class BackOfficeForNetNetTests
         Assert.Equal(expected, Open(Browser(userAgent), "Link=106" + SignIn)["hidBackOffURL"]);
     }
 
-    [Fact]
-    public async Task AesLinkWithoutKeyOpensTheErrorPage()
+    [Theory]
+    [InlineData(107)] // an AES link without its key
+    [InlineData(999)] // no such link
+    public async Task LinkWithoutItsSettingsOpensTheErrorPage(int link)
     {
         InsertLink(107, 6, 2, "QueryString", BackOffice);
 
-        HttpResponseMessage response = await Browser().GetAsync("BackOfficeForNetNet.aspx?Link=107" + SignIn);
+        HttpResponseMessage response = await Browser().GetAsync("BackOfficeForNetNet.aspx?Link=" + link + SignIn);
 
         Assert.Equal(HttpStatusCode.OK, response.StatusCode);
         Assert.Equal("/ApplicationError.aspx", response.RequestMessage.RequestUri.AbsolutePath);
@@ -217,7 +219,6 @@ public class BackOfficeForNetNetTests
     }
 
     [Theory]
-    [InlineData("Link=999", true, "SSOLink | Page_Load | System.NullReferenceException")]
     [InlineData("Link=101", false, "BackOfficeforNetNet.aspx.cs | Page_Load | System.NullReferenceException")]
     public void FailedHandOffIsLoggedAndGoesNowhere(string query, bool signIn, string logged)
     {
