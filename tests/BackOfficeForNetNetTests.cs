@@ -218,19 +218,18 @@ public class BackOfficeForNetNetTests
         Assert.Equal(new[] { Base64(UserId), "101", "Net Net" }, new[] { pairs["UID"], pairs["Link"], pairs["Product"] });
     }
 
-    [Theory]
-    [InlineData("Link=101", false, "BackOfficeforNetNet.aspx.cs | Page_Load | System.NullReferenceException")]
-    public void FailedHandOffIsLoggedAndGoesNowhere(string query, bool signIn, string logged)
+    [Fact]
+    public void HandOffWithoutUserIsLoggedAndGoesNowhere()
     {
         long before = File.Exists(ErrorLogPath) ? new FileInfo(ErrorLogPath).Length : 0;
 
-        Dictionary<string, string> page = Open(Browser(), query + (signIn ? SignIn : ""));
+        Dictionary<string, string> page = Open(Browser(), "Link=101");
 
         Assert.Equal("", page["hidBackOffURL"]);
         using (FileStream log = File.OpenRead(ErrorLogPath))
         {
             log.Seek(before, SeekOrigin.Begin);
-            Assert.Contains(logged, new StreamReader(log).ReadToEnd());
+            Assert.Contains("BackOfficeforNetNet.aspx.cs | Page_Load | System.NullReferenceException", new StreamReader(log).ReadToEnd());
         }
     }
 }
