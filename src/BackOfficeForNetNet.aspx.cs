@@ -188,7 +188,6 @@ public partial class BackOfficeforNetNet : LORVETRO.BasePage
                     objuser = SessionManager.GetLoggedinUser;
                 }
 
-                this.GetType();
                 string[] sPayOutEncode = null;
                 string[] sBackOfficeEncode = null;
                 string _strBackOfficeConstants = null;
@@ -196,8 +195,7 @@ public partial class BackOfficeforNetNet : LORVETRO.BasePage
                 string[] sQueryStrings = null;
                 string _inlinestr = string.Empty;
                 hidLink.ID = "Link";
-                string _URLParametersInType;
-                _URLParametersInType = "QueryString";
+                string _URLParametersInType = "QueryString";
 
                 ErrorLog.WriteLog("BackofficeNetNet.aspx", "Page_Load", "UserId, GroupId" + objuser.UserId + "," + objuser.GroupId + "alias:" + objuser.AliasId);
 
