@@ -199,7 +199,7 @@ public partial class BackOfficeforNetNet : LORVETRO.BasePage
 
                 ErrorLog.WriteLog("BackofficeNetNet.aspx", "Page_Load", "UserId, GroupId" + objuser.UserId + "," + objuser.GroupId + "alias:" + objuser.AliasId);
 
-                string _sESSION_USER_ID = CommonMethods.EncodeToBase64(objuser.UserId);
+                string _sSESSION_USER_ID = CommonMethods.EncodeToBase64(objuser.UserId);
                 string _sSESSION_BACKOFFICE_ID = CommonMethods.EncodeToBase64(LORVETRO.iNetNet.CommonMethods.GetOCBackOfficeSessionId(objuser.UserId, objuser.GroupId, objuser.OCToken));
 
                 string _sSESSION_USER_ID_ENCRYPT = GenericMethods.EncryptQueryString(objuser.UserId);
@@ -290,11 +290,11 @@ public partial class BackOfficeforNetNet : LORVETRO.BasePage
                         {
                             if (hidBackOfficeEncode.Value == "2")
                             {
-                                hidUserId.Value = _sESSION_USER_ID;
+                                hidUserId.Value = _sSESSION_USER_ID;
                                 hidSessionId.Value = _sSESSION_BACKOFFICE_ID;
                                 hidCallingApp.Value = CommonMethods.EncodeToBase64(sQueryStrings[1]);
                                 hidTargetApp.Value = CommonMethods.EncodeToBase64(sBackOfficeEncode[1]);
-                                hidQueryStr.Value = "?" + _strBackOfficeConstants + "=" + _sESSION_USER_ID + "&" + _strBackOfficeSessionConstants + "=" + _sSESSION_BACKOFFICE_ID + "&Link=" + nLink + "&" + sQueryStrings[0] + "=" + CommonMethods.EncodeToBase64(sQueryStrings[1]) + "&" + sBackOfficeEncode[0] + "=" + CommonMethods.EncodeToBase64(sBackOfficeEncode[1]) + "&Product=" + product;
+                                hidQueryStr.Value = "?" + _strBackOfficeConstants + "=" + _sSESSION_USER_ID + "&" + _strBackOfficeSessionConstants + "=" + _sSESSION_BACKOFFICE_ID + "&Link=" + nLink + "&" + sQueryStrings[0] + "=" + CommonMethods.EncodeToBase64(sQueryStrings[1]) + "&" + sBackOfficeEncode[0] + "=" + CommonMethods.EncodeToBase64(sBackOfficeEncode[1]) + "&Product=" + product;
                             }
                             else if (hidBackOfficeEncode.Value == "3")
                             {
@@ -355,11 +355,11 @@ public partial class BackOfficeforNetNet : LORVETRO.BasePage
 
                             if (hidBackOfficeEncode.Value == "2")
                             {
-                                hidUserId.Value = _sESSION_USER_ID;
+                                hidUserId.Value = _sSESSION_USER_ID;
                                 hidSessionId.Value = _sSESSION_BACKOFFICE_ID;
                                 hidCallingApp.Value = CommonMethods.EncodeToBase64(sQueryStrings[1]);
                                 hidTargetApp.Value = CommonMethods.EncodeToBase64(sBackOfficeEncode[1]);
-                                hidQueryStr.Value = "?" + _strBackOfficeConstants + "=" + _sESSION_USER_ID + "&" + _strBackOfficeSessionConstants + "=" + _sSESSION_BACKOFFICE_ID + "&Link=" + nLink + "&" + sQueryStrings[0] + "=" + CommonMethods.EncodeToBase64(sQueryStrings[1]) + "&" + sBackOfficeEncode[0] + "=" + CommonMethods.EncodeToBase64(sBackOfficeEncode[1]) + "&" + sPayOutEncode[0] + "=" + CommonMethods.EncodeToBase64(sPayOutEncode[1]) + "&Product=" + product;
+                                hidQueryStr.Value = "?" + _strBackOfficeConstants + "=" + _sSESSION_USER_ID + "&" + _strBackOfficeSessionConstants + "=" + _sSESSION_BACKOFFICE_ID + "&Link=" + nLink + "&" + sQueryStrings[0] + "=" + CommonMethods.EncodeToBase64(sQueryStrings[1]) + "&" + sBackOfficeEncode[0] + "=" + CommonMethods.EncodeToBase64(sBackOfficeEncode[1]) + "&" + sPayOutEncode[0] + "=" + CommonMethods.EncodeToBase64(sPayOutEncode[1]) + "&Product=" + product;
                             }
                             else if (hidBackOfficeEncode.Value == "3")
                             {
@@ -428,7 +428,7 @@ public partial class BackOfficeforNetNet : LORVETRO.BasePage
 
                         if (hidBackOfficeEncode.Value == "2")
                         {
-                            _UserId = _sESSION_USER_ID;
+                            _UserId = _sSESSION_USER_ID;
                             sessionId = _sSESSION_BACKOFFICE_ID;
                             aliasId = CommonMethods.EncodeToBase64(objuser.AliasId);
                         }
@@ -489,7 +489,7 @@ public partial class BackOfficeforNetNet : LORVETRO.BasePage
 
                         if (hidBackOfficeEncode.Value == "2")
                         {
-                            _loginUserId = _sESSION_USER_ID;
+                            _loginUserId = _sSESSION_USER_ID;
                             _sessionId = _sSESSION_BACKOFFICE_ID;
                             _time = CommonMethods.EncodeToBase64(System.DateTime.Now.ToString(ConfigManager.SSO_BACKOFFICE_DATE_FORMAT));
                         }
