@@ -533,9 +533,9 @@ public partial class BackOfficeforNetNet : LORVETRO.BasePage
                             sQueryString1 = sQueryString1.Substring(sQueryString1.IndexOf("?") + 1);
                         }
                         sQueryString1 = GetEncryptedQueryString(sQueryString1);
-                        string questionMark = sQueryString1.Substring(0, 4);
+                        string queryStringPrefix = sQueryString1.Substring(0, 4);
                         string sQueryString = sQueryString1.Substring(4);
-                        hidQueryStr.Value = "?" + questionMark + HttpUtility.UrlEncode(sQueryString);
+                        hidQueryStr.Value = "?" + queryStringPrefix + HttpUtility.UrlEncode(sQueryString);
                     }
                 }
                 catch (Exception ex)
